@@ -113,23 +113,26 @@ namespace LanraDex
                         waitingForLine = true;
                     }
 
-                    // Shorter commands leave waitingForLine set, so every later Serve returns
-                    // empty.
                     if (toSend.Length < 3)
+                    {
+                        waitingForLine = false;
                         return "";
+                    }
                     serveCommand = toSend.Substring(0, 3);
 
                     Send(toSend);
 
-                    // Unlike the serial version, the reply is not copied before the reader is
-                    // released.
                     if (!lineReceived.WaitOne(TIMEOUT, false))
+                    {
+                        waitingForLine = false;
                         return "";
+                    }
+                    string reply = lastLineReceived;
                     lineRead.Set();
                     waitingForLine = false;
 
-                    if (lastLineReceived.StartsWith("[" + serveCommand))
-                        return lastLineReceived;
+                    if (reply.StartsWith("[" + serveCommand))
+                        return reply;
                     return "";
                 }
                 else return "";
@@ -146,8 +149,7 @@ namespace LanraDex
 
         public bool isConnected()
         {
-            // Returns true even after a failed connect or a lost connection.
-            return true;
+            return initialized;
         }
 
         #region IMSBControl Members
@@ -202,7 +204,10 @@ namespace LanraDex
                     }
 
                     if (toSend.Length < 3)
+                    {
+                        waitingForLine = false;
                         return "";
+                    }
                     serveCommand = toSend.Substring(0, 3);
 
                     // Goes through the keyed Send, so it still works while exclusive access is
@@ -210,12 +215,16 @@ namespace LanraDex
                     Send(toSend, accessKey);
 
                     if (!lineReceived.WaitOne(TIMEOUT, false))
+                    {
+                        waitingForLine = false;
                         return "";
+                    }
+                    string reply = lastLineReceived;
                     lineRead.Set();
                     waitingForLine = false;
 
-                    if (lastLineReceived.StartsWith("[" + serveCommand))
-                        return lastLineReceived;
+                    if (reply.StartsWith("[" + serveCommand))
+                        return reply;
                     return "";
                 }
                 else return "";

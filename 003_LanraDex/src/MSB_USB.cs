@@ -140,7 +140,10 @@ namespace LanraDex
                     }
 
                     if (toSend.Length < 3)
+                    {
+                        _waitingForLine = false;
                         return "";
+                    }
                     // Example: "slo 01" keeps "slo", and the reply must start with "[slo".
                     _serveCommand = toSend.Substring(0, 3);
 
@@ -148,14 +151,17 @@ namespace LanraDex
                     
                     // Waits up to 1000 ms for the next line, whatever its content.
                     if (!_lineReceived.WaitOne(timeout, false))
+                    {
+                        _waitingForLine = false;
                         return "";
+                    }
                     string temp = new string(_lastLineReceived.ToCharArray());
                     _lineRead.Set();
                     _waitingForLine = false;
 
                     // Any unrelated line that arrives first makes this call return empty.
-                    if (_lastLineReceived.StartsWith("[" + _serveCommand))
-                        return _lastLineReceived;
+                    if (temp.StartsWith("[" + _serveCommand))
+                        return temp;
                     return "";
                 }
                 else return "";
