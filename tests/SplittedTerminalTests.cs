@@ -73,6 +73,8 @@ namespace Tests
                     button.PerformClick();
                     Assert.Equal("      Discover", button.Text);
                     Assert.True(ports.Enabled);
+                    Gui.Enter(input, "abc 2");
+                    Assert.Equal("abc 2", input.Text);
                 }
                 msb.Close();
             }

@@ -55,23 +55,26 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void DeviceLinesAreColouredByTheirStart()
+        /// <summary>J1 and J2: the same colours in the Terminal and in the SplittedTerminal's left box.</summary>
+        [Theory]
+        [InlineData("debugTextBox")]
+        [InlineData("terminal1Box")]
+        public void DeviceLinesAreColouredByTheirStart(string box)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             MSBControl_REM msb = new MSBControl_REM("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
-            Terminal.Terminal terminal = new Terminal.Terminal(msb);
+            Control terminal = box == "debugTextBox" ? (Control)new Terminal.Terminal(msb) : new SplittedTerminal.SplittedTerminal(msb);
             using (Form form = Gui.Show(terminal))
             using (TcpClient device = listener.AcceptTcpClient())
             {
                 StreamWriter writer = new StreamWriter(device.GetStream());
-                writer.Write("< $acked\n< !unknown\n< xfailed\nplain\n");
+                writer.Write("< $acked\n< !unknown\n< xfailed\n\n<\nplain\n");
                 writer.Flush();
-                RichTextBox output = Gui.Find<RichTextBox>(terminal, "debugTextBox");
+                RichTextBox output = Gui.Find<RichTextBox>(terminal, box);
                 Assert.True(Board.Until(() => output.Text.Contains("plain")));
 
-                Assert.Equal("< $acked\n< !unknown\n< xfailed\nplain\n", output.Text);
+                Assert.Equal("< $acked\n< !unknown\n< xfailed\n\n< \nplain\n", output.Text);
                 Assert.Equal(Color.Red, Gui.ColourOf(output, "< "));
                 Assert.Equal(Color.Blue, Gui.ColourOf(output, "$acked"));
                 Assert.Equal(Color.Orange, Gui.ColourOf(output, "!unknown"));

@@ -227,9 +227,8 @@ namespace Terminal
             {
                 // Lines starting with '<' are shown red with the marker, and the rest after two
                 // characters is coloured by its third character: '$' blue, '!' orange, otherwise
-                // still red. Anything else is green. An empty line throws here, since line[0] is
-                // read before any length check.
-                if (line[0] == '<')
+                // still red. Anything else, an empty line too, is green.
+                if (line.Length > 0 && line[0] == '<')
                 {
                     debugTextBox.SelectionColor = System.Drawing.Color.Red;
                     debugTextBox.AppendText("< ");
@@ -244,9 +243,9 @@ namespace Terminal
                             debugTextBox.SelectionColor = System.Drawing.Color.Orange;
                         }
                     }
-                    // Drops the first two characters, so "<.$x" shows as "< " then "$x". A line of
-                    // length 1 gives Substring(2, -1) and throws.
-                    debugTextBox.AppendText(line.Substring(2, line.Length - 2) + "\n");
+                    // Drops the first two characters, so "<.$x" shows as "< " then "$x"; a lone "<"
+                    // shows as "< ".
+                    debugTextBox.AppendText(line.Substring(Math.Min(2, line.Length)) + "\n");
                 }
                 else 
                 {

@@ -367,8 +367,8 @@ namespace SplittedTerminal
 
 		protected override void OnReceiveInGuiThread(LanraDex.IMSBControl msb, string line) {
 			lock (this.terminal1Box) {
-				// An empty line would throw here, because line[0] is read before any length check.
-				if (line[0] == '<') {
+				// An empty line is shown as a message sent by the MSB.
+				if (line.Length > 0 && line[0] == '<') {
 					// This is a echo of a message sent to the MSB
 					terminal1Box.SelectionColor = System.Drawing.Color.Red;
 					terminal1Box.AppendText("< ");
@@ -382,8 +382,9 @@ namespace SplittedTerminal
 					}
 					// Skips the first two characters: the "<" marker and the character after it.
 					// The "< " prefix is re-added above in red, and the rest takes the colour
-					// chosen here, e.g. "< $OK" shows "< " in red and "$OK" in blue.
-					terminal1Box.AppendText(line.Substring(2, line.Length - 2) + "\n");
+					// chosen here, e.g. "< $OK" shows "< " in red and "$OK" in blue; a lone "<"
+					// shows as "< ".
+					terminal1Box.AppendText(line.Substring(Math.Min(2, line.Length)) + "\n");
 				}
 				else {
 					// This is a message sent by the MSB
@@ -460,7 +461,8 @@ namespace SplittedTerminal
 
 			if (subKey == null) {
 				Microsoft.Win32.RegistryKey subkey = Registry.CurrentUser.OpenSubKey("Software", true);
-				subkey.CreateSubKey("ScatterFlasher");
+				subkey.CreateSubKey("ScatterFlasher").Close();
+				subkey.Close();
 				subKey = Registry.CurrentUser.OpenSubKey(@"Software\ScatterFlasher", true);
 			}
 
@@ -498,6 +500,7 @@ namespace SplittedTerminal
 						this.chooseCOM.SelectedItem = rk.GetValue(s);
 					}
 				}
+				rk.Close();
 			}
 		}
 
@@ -524,9 +527,8 @@ namespace SplittedTerminal
 					// locked until Disconnect.
 					this.addy = new MSBControl_USB(this.chooseCOM.Text);
 					if (this.addy.isConnected()) {
-						// Only the selected item is saved. A port typed into the box rather than
-						// chosen from the list saves null.
-						this.writePortToRegistry((string)this.chooseCOM.SelectedItem);
+						// The port connected to is saved, whether chosen from the list or typed.
+						this.writePortToRegistry(this.chooseCOM.Text);
 						this.chooseCOM.Enabled = false;
 						this.addy.Receive += new MSBControlLineHandler(this.addy_Receive);
 						this.connectBut2.Text = "      Disconnect";
@@ -538,10 +540,15 @@ namespace SplittedTerminal
 						this.connectBut2.Text = "      Discover";
 						this.toolTip.SetToolTip(this.connectBut2, "Discover COM Ports");
 						this.connectBut2.ImageIndex = 3;
+						this.addy.Close();
+						this.addy = null;
 						this.handleCommPortException();
 					}
 				}
 				catch (Exception) {
+					if (this.addy != null)
+						this.addy.Close();
+					this.addy = null;
 					this.connectBut2.Text = "      Discover";
 					this.toolTip.SetToolTip(this.connectBut2, "Discover COM Ports");
 					this.connectBut2.ImageIndex = 3;
