@@ -38,9 +38,11 @@ namespace Tests
         }
 
         [Fact]
-        public void ConnectingWhereNothingListensIsNotConnected()
+        public void ConnectingWhereNothingListensIsNotConnectedAndCloses()
         {
-            Assert.False(new MSBControl_REM("127.0.0.1", Board.FreePort()).isConnected());
+            MSBControl_REM msb = new MSBControl_REM("127.0.0.1", Board.FreePort());
+            Assert.False(msb.isConnected());
+            msb.Close();
         }
 
         [Fact]
@@ -92,8 +94,8 @@ namespace Tests
                 Assert.Equal("", silent.Serve("abc 1"));
                 Assert.Equal("abc 1", reader.ReadLine());
 
-                writer.Write("[xyz] OK\n");
-                writer.Flush();
+                // The peer answers only once the command has come, so the answer is awaited.
+                System.Threading.Tasks.Task.Run(() => { reader.ReadLine(); writer.Write("[xyz] OK\n"); writer.Flush(); });
                 Assert.Equal("[xyz] OK", silent.Serve("xyz 2"));
             }
             silent.Close();

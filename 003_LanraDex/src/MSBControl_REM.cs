@@ -142,9 +142,10 @@ namespace LanraDex
 
         public void Close()
         {
-            // Throws if the constructor failed to connect, because client is null.
+            // After a failed connect there is no client to close.
             asw = null;
-            client.Close();
+            if (client != null)
+                client.Close();
         }
 
         public bool isConnected()
