@@ -460,9 +460,9 @@ namespace SplittedTerminal
 			Microsoft.Win32.RegistryKey subKey = Registry.CurrentUser.OpenSubKey(@"Software\ScatterFlasher", true);
 
 			if (subKey == null) {
-				Microsoft.Win32.RegistryKey subkey = Registry.CurrentUser.OpenSubKey("Software", true);
-				subkey.CreateSubKey("ScatterFlasher").Close();
-				subkey.Close();
+				Microsoft.Win32.RegistryKey softwareKey = Registry.CurrentUser.OpenSubKey("Software", true);
+				softwareKey.CreateSubKey("ScatterFlasher").Close();
+				softwareKey.Close();
 				subKey = Registry.CurrentUser.OpenSubKey(@"Software\ScatterFlasher", true);
 			}
 
@@ -486,18 +486,18 @@ namespace SplittedTerminal
 				// Each value name under SERIALCOMM maps to a port name. A port is added only if
 				// neither its value name nor its port name is already in the list, so duplicates
 				// are skipped. The last port added ends up selected.
-				foreach (string s in rk.GetValueNames())  {
-					bool isInList = true;
-					foreach (string s1 in chooseCOM.Items) {
-						string value = (string)rk.GetValue(s);
-						if (s.Equals(s1) || value.Equals(s1)) {
-							isInList = false;
+				foreach (string valueName in rk.GetValueNames())  {
+					bool isNotInList = true;
+					foreach (string item in chooseCOM.Items) {
+						string value = (string)rk.GetValue(valueName);
+						if (valueName.Equals(item) || value.Equals(item)) {
+							isNotInList = false;
 						}
 					}
 
-					if (isInList) {
-						this.chooseCOM.Items.Add(rk.GetValue(s));
-						this.chooseCOM.SelectedItem = rk.GetValue(s);
+					if (isNotInList) {
+						this.chooseCOM.Items.Add(rk.GetValue(valueName));
+						this.chooseCOM.SelectedItem = rk.GetValue(valueName);
 					}
 				}
 				rk.Close();
