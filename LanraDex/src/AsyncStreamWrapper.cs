@@ -55,8 +55,8 @@ namespace LanraDex
     private void DoWork()
     {
 
-      bool b=true;
-      while(b)
+      bool reading=true;
+      while(reading)
       {
         if(sr==null)
           break;
@@ -67,7 +67,7 @@ namespace LanraDex
           // Close.
           string s=sr.ReadLine();
           if(s==null) 
-            { b=false; }
+            { reading=false; }
           else
             {  
               if(ReadLine!=null)

@@ -155,13 +155,13 @@ namespace LanraDex
                         _waitingForLine = false;
                         return "";
                     }
-                    string temp = new string(_lastLineReceived.ToCharArray());
+                    string reply = _lastLineReceived;
                     _lineRead.Set();
                     _waitingForLine = false;
 
                     // Any unrelated line that arrives first makes this call return empty.
-                    if (temp.StartsWith("[" + _serveCommand))
-                        return temp;
+                    if (reply.StartsWith("[" + _serveCommand))
+                        return reply;
                     return "";
                 }
                 else return "";
